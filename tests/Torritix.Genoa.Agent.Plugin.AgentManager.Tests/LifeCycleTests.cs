@@ -20,6 +20,21 @@ namespace Torritix.Genoa.Agent.Plugin.AgentManager.Tests
 			Assert.Equal("No Policy", plugin.GetAgentPluginInfo().PluginState);
 		}
 
+		[Theory]
+		[InlineData("")]
+		[InlineData("{\"PolicyIteration\": 3")]
+		public void StartOverAnEmptyOrTruncatedCacheGivesNoPolicy(string cache)
+		{
+			var agent = TestHost.CreateAgent();
+			Directory.CreateDirectory(agent.DataFolder);
+			File.WriteAllText(Path.Combine(agent.DataFolder, "Agent Manager Plugin.json"), cache);
+			var plugin = new AgentManagerPlugin(agent);
+
+			plugin.OnStartPlugin();
+
+			Assert.Equal("No Policy", plugin.GetAgentPluginInfo().PluginState);
+		}
+
 		[Fact]
 		public void StopGivesStoppedRaisesPluginStoppedAndSavesTheCache()
 		{

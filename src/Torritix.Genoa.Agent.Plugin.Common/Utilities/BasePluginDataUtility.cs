@@ -19,7 +19,14 @@ namespace Torritix.Genoa.Agent.Plugin.Common.Utilities
 		protected BasePluginDataUtility(IAgent agent, ILog log)
 		{
 			_cachePath = Path.Combine(agent.DataFolder, PluginCacheIdentifier + ".json");
-			_pluginData = File.Exists(_cachePath) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(_cachePath)) : new T();
+			try
+			{
+				_pluginData = File.Exists(_cachePath) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(_cachePath)) : null;
+			}
+			catch (JsonException)
+			{
+			}
+			_pluginData ??= new T();
 			log?.Trace($"Plugin cache {_cachePath}: PolicyIteration {_pluginData.PolicyIteration}");
 		}
 
@@ -48,7 +55,8 @@ namespace Torritix.Genoa.Agent.Plugin.Common.Utilities
 			lock (_syncObject)
 			{
 				Directory.CreateDirectory(Path.GetDirectoryName(_cachePath));
-				File.WriteAllText(_cachePath, JsonConvert.SerializeObject(_pluginData));
+				File.WriteAllText(_cachePath + ".tmp", JsonConvert.SerializeObject(_pluginData));
+				File.Move(_cachePath + ".tmp", _cachePath, true);
 			}
 		}
 	}
